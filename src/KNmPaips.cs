@@ -588,13 +588,15 @@ namespace KNmPaipsBD
         #region IKNmPaips Members
 
         /// <summary>
-        /// Saves the endpoint values so InicializaServer can rebuild the channel, and swaps in a
-        /// new channel without closing the old one.
+        /// Saves the endpoint values so InicializaServer can rebuild the channel, and aborts the
+        /// old channel, which may be faulted, before a new one takes its place.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmPaipsWCF>(valueA, valueB).Channel;
         }
 
