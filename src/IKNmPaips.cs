@@ -15,7 +15,7 @@ namespace KNmPaipsBD
         /// <summary>
         /// Call this first. Every other member depends on the channel it creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
 

@@ -38,7 +38,7 @@ namespace KNmPaipsBD
             // Rebuilds the channel from the last endpoint values, because a faulted session
             // channel cannot be reused. It relies on Set_Appserver and ProgramLogin having both
             // run once before.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Replays the credentials kept by the last ProgramLogin. A result of 1 is treated as a
             // failed login, and the server's error text is raised to the caller.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -312,8 +312,8 @@ namespace KNmPaipsBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Inactivity text sent back when a call fails from a timeout or lost channel and is not
@@ -591,13 +591,13 @@ namespace KNmPaipsBD
         /// Saves the endpoint values so InicializaServer can rebuild the channel, and aborts the
         /// old channel, which may be faulted, before a new one takes its place.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKNmPaipsWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPaipsWCF>(host, port).Channel;
         }
 
         #endregion
