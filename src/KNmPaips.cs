@@ -53,19 +53,17 @@ namespace KNmPaipsBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object objTemp;
             object objRes;
-            object objres;
 
             try
             {
-                objres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                objRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // Null becomes DBNull so the COM caller gets an empty variant rather than a
                 // missing value.
-                if (objres == null)
+                if (objRes == null)
                     return DBNull.Value;
                 else
-                    return objres;
+                    return objRes;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -76,11 +74,11 @@ namespace KNmPaipsBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                objTemp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objTemp == null)
+                objRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (objRes == null)
                     return DBNull.Value;
                 else
-                    return objTemp;
+                    return objRes;
             }
 
             catch (TimeoutException)
@@ -493,8 +491,7 @@ namespace KNmPaipsBD
             {
                 object[] aux = (object[])pDataIN;
 
-                int res = com.GenerarRMT(aux);
-                return res;
+                return com.GenerarRMT(aux);
             }
             catch (System.ServiceModel.FaultException e)
             {
